@@ -1,0 +1,193 @@
+using Microsoft.Win32;
+using System;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Reflection;
+using System.Security.Principal;
+using System.Threading.Tasks;
+using System.Web.Script.Serialization;
+using System.Windows.Forms;
+
+namespace SolvaTra
+{
+    static class Program
+    {
+        private static Maj maj;
+        private static Versions[] fichiers;
+        private static int compte = 0;
+
+        /// <summary>
+        /// Permet de passer la barre a  X%
+        /// </summary>
+        private static void wc_DownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e)
+        {
+            maj.MajPourcentage(((compte * 100) + e.ProgressPercentage) / fichiers.ToList().Count);
+        }
+
+        /// <summary>
+        /// Permet de passer la barre a 100%
+        /// </summary>
+        private static void wc_DownloadProgressCompleted(object sender, AsyncCompletedEventArgs e)
+        {
+            compte++;
+            maj.MajPourcentage(((compte * 100)) / fichiers.ToList().Count);
+        }
+
+        private static void EnregistrementNavigateur()
+        {
+            bool isElevated = new WindowsPrincipal(WindowsIdentity.GetCurrent()).IsInRole(WindowsBuiltInRole.Administrator);
+            if (isElevated)
+            {
+                RegistryKey rkey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Internet Explorer\MAIN\FeatureControl\FEATURE_BROWSER_EMULATION", true);
+                rkey.SetValue(Assembly.GetExecutingAssembly().GetName().Name + ".exe", 10000);
+                rkey.Close();
+            }
+        }
+
+        /// <summary>
+        /// "Main" verifie les fichiers du launcher dans le dossier temporaire, telecharge ceux qui manquent
+        /// ou ne sont pas a jour, puis lance le launcher.
+        /// </summary>
+        [STAThread]
+        static void Main()
+        {
+            Application.EnableVisualStyles();
+            Application.SetCompatibleTextRenderingDefault(false);
+
+            string tempFolder = Path.Combine(Path.GetTempPath(), "ServerLauncher");
+
+            if (!Directory.Exists(tempFolder))
+            {
+                //Le dossier temporaire n'existe pas, on le cree.
+                Directory.CreateDirectory(tempFolder);
+            }
+
+            string starterTemp = Path.Combine(tempFolder, Assembly.GetExecutingAssembly().GetName().Name + ".exe");
+
+            string json = "";
+
+            using (WebClient wc = new WebClient())
+            {
+                try
+                {
+                    json = wc.DownloadString("https://www.rp-launcher.example/launcher/index.php");
+                }
+                catch (WebException e)
+                {
+                    try
+                    {
+                        if (e.Status != WebExceptionStatus.ConnectFailure && e.Status != WebExceptionStatus.NameResolutionFailure && ((HttpWebResponse)e.Response).StatusCode != HttpStatusCode.RequestTimeout)
+                        {
+                            json = "";
+                        }
+                    }
+                    catch (Exception) { json = ""; }
+                }
+            }
+
+            if (json != "")
+            {
+                //On commence a verifier qu'il y a bien des mises a jour
+                JavaScriptSerializer js = new JavaScriptSerializer();
+
+                fichiers = js.Deserialize<Versions[]>(json);
+
+                maj = new Maj();
+
+                maj.Show();
+
+                Task.Delay(500).Wait();
+
+                //On commence par télécharger les fichiers manquants
+                foreach (Versions fichier in fichiers)
+                {
+                    //Valeur qui servira a signifier que le fichier a deja la bonne version
+                    bool test = false;
+
+                    //le chemin du fichier est definie ici
+                    string filePath = Path.Combine(tempFolder, fichier.fichier.ToString());
+
+                    //Si le fichier est le logiciel, le chemin est redefinar pour etre a la racine du dossier
+                    if (fichier.fichier.ToString().Contains(".exe")) // on verifie quil sagit bien de notre launcher = .exe
+                    {
+                        filePath = starterTemp; // on redifinie le path = au dossier tempFolder puis directement dans de dossier on introduit le nom du starter/launcher.
+                    }
+
+                    //On va controler son MD5
+                    using (var md5 = System.Security.Cryptography.MD5.Create())
+                    {
+                        try
+                        {
+                            //on verifie s'il exsite deja pour eviter des erreurs 
+                            if (File.Exists(filePath)) // si le fichier existe deja, on continue pour la suite , sur le controle de md5
+                            {
+                                using (var stream = File.OpenRead(filePath))
+                                {
+                                    try
+                                    {
+                                        //on verifie que si le md5 (miroir) que nous produisons correspond au md5 existant (donc celui qui est dans le fichier)
+                                        if (BitConverter.ToString(md5.ComputeHash(stream)).Replace("-", "").ToLowerInvariant().ToUpper() == fichier.md5.ToUpper().ToString())
+                                        {
+                                            test = true;
+                                            //Si c'est le cas le fichier est synchronise et est a jour, on peut passer au suivant.
+                                        }
+                                        else
+                                        {
+                                            stream.Close();
+                                            //Si ce n'est pas le cas on supprime le fichier et passe au fichier suivant (au telechargerment) car il a une version non conforme 
+                                            File.Delete(filePath);
+                                        }
+                                    }
+                                    catch (Exception)
+                                    {
+                                        if (stream.CanRead)
+                                            stream.Close();
+                                        File.Delete(filePath);
+                                    }
+                                }
+                            }
+                        }
+                        catch (Exception) { }
+                    }
+
+                    //si 'test' n'a pas ete passe a true, alors on va proceder au telecharegement du fichier mit a jour
+                    if (!test)
+                    {
+                        using (WebClient wc = new WebClient())
+                        {
+                            //On va pour suivre l'etat d'avancement du telechargement
+                            wc.DownloadProgressChanged += wc_DownloadProgressChanged;
+
+                            //On va egalement pouvoir repasser a 100% lors du telechargement
+                            wc.DownloadFileCompleted += wc_DownloadProgressCompleted;
+
+                            //On telecharge puis enregistre le fichier dans notre dossier temporaire
+                            wc.DownloadFile(new Uri("https://www.rp-launcher.example/launcher/" + fichier.fichier.ToString()), filePath);
+
+                            Task.Delay(10).Wait();
+                        }
+                    }
+                    else
+                    {
+                        compte++; // on ajoute 1 a compte car il y a un fichier qui est bien a jour
+                    }
+                }
+
+                if (maj.Visible) // on verifie que la fenetre de mise a jour est affichee
+                {
+                    maj.Close(); // on la ferme
+
+                    Task.Delay(500).Wait();
+
+                    maj.Dispose(); // on libere ses ressources
+                }
+            }
+
+            //On va ensuite lancer le launcher pour le joueur
+            Process.Start(starterTemp); // on continut sont activite normale
+        }
+    }
+}
