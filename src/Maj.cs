@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Configuration;
 using System.Drawing;
 using System.Threading;
 using System.Threading.Tasks;
@@ -109,7 +110,7 @@ namespace SolvaTra
             this.pictureBox1.BackColor = Color.Transparent;
             this.pictureBox1.BackgroundImageLayout = ImageLayout.None;
             this.pictureBox1.ErrorImage = null;
-            this.pictureBox1.ImageLocation = "https://www.rp-images.example/logo.png";
+            this.pictureBox1.ImageLocation = ConfigurationManager.AppSettings["AdresseLogo"];
             this.pictureBox1.InitialImage = SolvaTra.Resource1.glorious_ultralight;
             this.pictureBox1.Location = new System.Drawing.Point(263, 12);
             this.pictureBox1.Name = "pictureBox1";

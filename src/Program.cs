@@ -1,6 +1,7 @@
 using Microsoft.Win32;
 using System;
 using System.ComponentModel;
+using System.Configuration;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -73,7 +74,7 @@ namespace SolvaTra
             {
                 try
                 {
-                    json = wc.DownloadString("https://www.rp-launcher.example/launcher/index.php");
+                    json = wc.DownloadString(ConfigurationManager.AppSettings["AdresseLauncher"] + "index.php");
                 }
                 catch (WebException e)
                 {
@@ -165,7 +166,7 @@ namespace SolvaTra
                             wc.DownloadFileCompleted += wc_DownloadProgressCompleted;
 
                             //On telecharge puis enregistre le fichier dans notre dossier temporaire
-                            wc.DownloadFile(new Uri("https://www.rp-launcher.example/launcher/" + fichier.fichier.ToString()), filePath);
+                            wc.DownloadFile(new Uri(ConfigurationManager.AppSettings["AdresseLauncher"] + fichier.fichier.ToString()), filePath);
 
                             Task.Delay(10).Wait();
                         }
