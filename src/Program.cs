@@ -166,9 +166,13 @@ namespace SolvaTra
                             wc.DownloadFileCompleted += wc_DownloadProgressCompleted;
 
                             //On telecharge puis enregistre le fichier dans notre dossier temporaire
-                            wc.DownloadFile(new Uri(ConfigurationManager.AppSettings["AdresseLauncher"] + fichier.fichier.ToString()), filePath);
+                            wc.DownloadFileAsync(new Uri(ConfigurationManager.AppSettings["AdresseLauncher"] + fichier.fichier.ToString()), filePath);
 
-                            Task.Delay(10).Wait();
+                            while (wc.IsBusy)
+                            {
+                                Application.DoEvents();
+                                Task.Delay(10).Wait();
+                            }
                         }
                     }
                     else
