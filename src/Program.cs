@@ -55,6 +55,8 @@ namespace SolvaTra
         [STAThread]
         static void Main()
         {
+            EnregistrementNavigateur();
+
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
 
