@@ -16,7 +16,7 @@ sed -i "s#https://www\.rp-[a-z]*\.example/#http://127.0.0.1:$port/#" "$dir/start
 # As on Windows, the browser emulation key exists already (Mono keeps its registry in files)
 [ "$(id -u)" = 0 ] && mkdir -p "/etc/mono/registry/LocalMachine/software/microsoft/internet explorer/main/featurecontrol/feature_browser_emulation"
 python3 stubs/serveur.py "$port" "$dir/www" &
-trap 'kill $!' EXIT
+trap 'kill $!; rm -rf "$dir"' EXIT
 until (exec 3<>"/dev/tcp/127.0.0.1/$port") 2>/dev/null; do sleep 0.1; done
 if [ -n "$DISPLAY" ]; then mono "$dir/starter/SolvaTra.exe"; else xvfb-run -a mono "$dir/starter/SolvaTra.exe"; fi
 sleep 1
