@@ -194,7 +194,8 @@ namespace SolvaTra
             }
 
             //On va ensuite lancer le launcher pour le joueur
-            Process.Start(starterTemp); // on continut sont activite normale
+            if (File.Exists(starterTemp)) // serveur injoignable au premier lancement : pas encore de launcher
+                Process.Start(starterTemp); // on continut sont activite normale
         }
     }
 }

@@ -57,14 +57,19 @@ namespace SolvaTra.Tests
             }
         }
 
-        void LancerSolvaTra(int port)
+        void LancerSolvaTra(int port, bool lanceurAttendu = true)
         {
             string config = Path.Combine(dossierTests, "SolvaTra.exe.config");
             File.WriteAllText(config, Regex.Replace(File.ReadAllText(config), "https?://[^/\"]+/", $"http://127.0.0.1:{port}/"));
             ProcessStartInfo psi = new ProcessStartInfo("mono", $"\"{Path.Combine(dossierTests, "SolvaTra.exe")}\"") { UseShellExecute = false };
             psi.EnvironmentVariables["TMPDIR"] = temp;
             using (Process p = Process.Start(psi))
+            {
                 Assert.IsTrue(p.WaitForExit(60000), "SolvaTra ne s'est pas termine");
+                Assert.AreEqual(0, p.ExitCode, "SolvaTra a plante");
+            }
+            if (!lanceurAttendu)
+                return;
             string marque = Path.Combine(serverLauncher, "lance.txt");
             for (int i = 0; i < 100 && !File.Exists(marque); i++)
                 Thread.Sleep(100);
@@ -96,6 +101,9 @@ namespace SolvaTra.Tests
         [Test]
         public void ServeurInjoignableLanceLeLauncherDejaPresent()
         {
+            LancerSolvaTra(PortLibre(), false); // premier lancement : pas de launcher, SolvaTra se termine sans planter
+            CollectionAssert.IsEmpty(Directory.GetFiles(serverLauncher));
+
             File.Copy(lanceur, Path.Combine(serverLauncher, "SolvaTra.exe"));
 
             LancerSolvaTra(PortLibre());
