@@ -102,11 +102,15 @@ namespace SolvaTra
 
                 maj.Show();
 
+                Application.DoEvents(); // la fenetre se dessine avant l'attente
+
                 Task.Delay(500).Wait();
 
                 //On commence par télécharger les fichiers manquants
                 foreach (Versions fichier in fichiers)
                 {
+                    Application.DoEvents(); // la fenetre se redessine et la barre avance entre deux fichiers
+
                     //Valeur qui servira a signifier que le fichier a deja la bonne version
                     bool test = false;
 

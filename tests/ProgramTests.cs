@@ -1,11 +1,13 @@
 using System;
 using System.Diagnostics;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text.RegularExpressions;
 using System.Threading;
+using System.Windows.Forms;
 using Microsoft.Win32;
 using NUnit.Framework;
 
@@ -57,7 +59,7 @@ namespace SolvaTra.Tests
             }
         }
 
-        void LancerSolvaTra(int port, bool lanceurAttendu = true)
+        void LancerSolvaTra(int port, bool lanceurAttendu = true, Action pendant = null)
         {
             string config = Path.Combine(dossierTests, "SolvaTra.exe.config");
             File.WriteAllText(config, Regex.Replace(File.ReadAllText(config), "https?://[^/\"]+/", $"http://127.0.0.1:{port}/"));
@@ -65,7 +67,9 @@ namespace SolvaTra.Tests
             psi.EnvironmentVariables["TMPDIR"] = temp;
             using (Process p = Process.Start(psi))
             {
-                Assert.IsTrue(p.WaitForExit(60000), "SolvaTra ne s'est pas termine");
+                for (int i = 0; i < 600 && !p.WaitForExit(100); i++)
+                    pendant?.Invoke();
+                Assert.IsTrue(p.HasExited, "SolvaTra ne s'est pas termine");
                 Assert.AreEqual(0, p.ExitCode, "SolvaTra a plante");
             }
             if (!lanceurAttendu)
@@ -96,6 +100,34 @@ namespace SolvaTra.Tests
             CollectionAssert.AreEqual(File.ReadAllBytes(lanceur), File.ReadAllBytes(Path.Combine(serverLauncher, "SolvaTra.exe")));
             Assert.AreEqual("nouvelle version", File.ReadAllText(Path.Combine(serverLauncher, "perime.txt")));
             Assert.AreEqual(ancienne, File.GetLastWriteTime(Path.Combine(serverLauncher, "ajour.txt")));
+        }
+
+        // Fenetre centree : son milieu est noir tant qu'elle n'est pas dessinee
+        static bool MilieuDeLEcranDessine()
+        {
+            Rectangle r = Screen.PrimaryScreen.Bounds;
+            using (Bitmap b = new Bitmap(r.Width, r.Height))
+            {
+                using (Graphics g = Graphics.FromImage(b))
+                    g.CopyFromScreen(0, 0, 0, 0, r.Size);
+                return b.GetPixel(r.Width / 2, r.Height / 2).ToArgb() != Color.Black.ToArgb();
+            }
+        }
+
+        [Test]
+        public void FenetreDessineeSansRienATelecharger()
+        {
+            string www = Path.Combine(temp, "www");
+            Directory.CreateDirectory(Path.Combine(www, "launcher"));
+            File.Copy(lanceur, Path.Combine(www, "launcher", "Lanceur.exe"));
+            File.Copy(lanceur, Path.Combine(serverLauncher, "SolvaTra.exe"));
+            int port = PortLibre();
+            DemarrerServeur(port, www);
+            bool dessinee = false;
+
+            LancerSolvaTra(port, true, () => dessinee |= MilieuDeLEcranDessine());
+
+            Assert.IsTrue(dessinee, "la fenetre de mise a jour n'a pas ete dessinee");
         }
 
         [Test]
