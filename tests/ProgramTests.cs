@@ -106,11 +106,11 @@ namespace SolvaTra.Tests
         static bool MilieuDeLEcranDessine()
         {
             Rectangle r = Screen.PrimaryScreen.Bounds;
-            using (Bitmap b = new Bitmap(r.Width, r.Height))
+            using (Bitmap b = new Bitmap(1, 1))
             {
                 using (Graphics g = Graphics.FromImage(b))
-                    g.CopyFromScreen(0, 0, 0, 0, r.Size);
-                return b.GetPixel(r.Width / 2, r.Height / 2).ToArgb() != Color.Black.ToArgb();
+                    g.CopyFromScreen(r.Width / 2, r.Height / 2, 0, 0, b.Size);
+                return b.GetPixel(0, 0).ToArgb() != Color.Black.ToArgb();
             }
         }
 
