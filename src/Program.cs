@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Configuration;
 using System.Diagnostics;
 using System.IO;
-using System.Linq;
 using System.Net;
 using System.Reflection;
 using System.Security.Principal;
@@ -25,7 +24,7 @@ namespace SolvaTra
         /// </summary>
         private static void wc_DownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e)
         {
-            maj.MajPourcentage(((compte * 100) + e.ProgressPercentage) / fichiers.ToList().Count);
+            maj.MajPourcentage(((compte * 100) + e.ProgressPercentage) / fichiers.Length);
         }
 
         /// <summary>
@@ -34,7 +33,7 @@ namespace SolvaTra
         private static void wc_DownloadProgressCompleted(object sender, AsyncCompletedEventArgs e)
         {
             compte++;
-            maj.MajPourcentage(((compte * 100)) / fichiers.ToList().Count);
+            maj.MajPourcentage((compte * 100) / fichiers.Length);
         }
 
         private static void EnregistrementNavigateur()
@@ -115,10 +114,10 @@ namespace SolvaTra
                     bool test = false;
 
                     //le chemin du fichier est definie ici
-                    string filePath = Path.Combine(tempFolder, fichier.fichier.ToString());
+                    string filePath = Path.Combine(tempFolder, fichier.fichier);
 
                     //Si le fichier est le logiciel, le chemin est redefinar pour etre a la racine du dossier
-                    if (fichier.fichier.ToString().Contains(".exe")) // on verifie quil sagit bien de notre launcher = .exe
+                    if (fichier.fichier.Contains(".exe")) // on verifie quil sagit bien de notre launcher = .exe
                     {
                         filePath = starterTemp; // on redifinie le path = au dossier tempFolder puis directement dans de dossier on introduit le nom du starter/launcher.
                     }
@@ -136,7 +135,7 @@ namespace SolvaTra
                                     try
                                     {
                                         //on verifie que si le md5 (miroir) que nous produisons correspond au md5 existant (donc celui qui est dans le fichier)
-                                        if (BitConverter.ToString(md5.ComputeHash(stream)).Replace("-", "").ToLowerInvariant().ToUpper() == fichier.md5.ToUpper().ToString())
+                                        if (BitConverter.ToString(md5.ComputeHash(stream)).Replace("-", "").ToUpper() == fichier.md5.ToUpper())
                                         {
                                             test = true;
                                             //Si c'est le cas le fichier est synchronise et est a jour, on peut passer au suivant.
@@ -172,7 +171,7 @@ namespace SolvaTra
                             wc.DownloadFileCompleted += wc_DownloadProgressCompleted;
 
                             //On telecharge puis enregistre le fichier dans notre dossier temporaire
-                            wc.DownloadFileAsync(new Uri(ConfigurationManager.AppSettings["AdresseLauncher"] + fichier.fichier.ToString()), filePath);
+                            wc.DownloadFileAsync(new Uri(ConfigurationManager.AppSettings["AdresseLauncher"] + fichier.fichier), filePath);
 
                             while (wc.IsBusy)
                             {
