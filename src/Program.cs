@@ -30,7 +30,7 @@ namespace SolvaTra
         /// <summary>
         /// Permet de passer la barre a 100%
         /// </summary>
-        private static void wc_DownloadProgressCompleted(object sender, AsyncCompletedEventArgs e)
+        private static void wc_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
         {
             compte++;
             maj.MajPourcentage((compte * 100) / fichiers.Length);
@@ -111,7 +111,7 @@ namespace SolvaTra
                     Application.DoEvents(); // la fenetre se redessine et la barre avance entre deux fichiers
 
                     //Valeur qui servira a signifier que le fichier a deja la bonne version
-                    bool test = false;
+                    bool aJour = false;
 
                     //le chemin du fichier est definie ici
                     string filePath = Path.Combine(tempFolder, fichier.fichier);
@@ -137,7 +137,7 @@ namespace SolvaTra
                                         //on verifie que si le md5 (miroir) que nous produisons correspond au md5 existant (donc celui qui est dans le fichier)
                                         if (BitConverter.ToString(md5.ComputeHash(stream)).Replace("-", "").ToUpper() == fichier.md5.ToUpper())
                                         {
-                                            test = true;
+                                            aJour = true;
                                             //Si c'est le cas le fichier est synchronise et est a jour, on peut passer au suivant.
                                         }
                                         else
@@ -159,8 +159,8 @@ namespace SolvaTra
                         catch (Exception) { }
                     }
 
-                    //si 'test' n'a pas ete passe a true, alors on va proceder au telecharegement du fichier mit a jour
-                    if (!test)
+                    //si 'aJour' n'a pas ete passe a true, alors on va proceder au telecharegement du fichier mit a jour
+                    if (!aJour)
                     {
                         using (WebClient wc = new WebClient())
                         {
@@ -168,7 +168,7 @@ namespace SolvaTra
                             wc.DownloadProgressChanged += wc_DownloadProgressChanged;
 
                             //On va egalement pouvoir repasser a 100% lors du telechargement
-                            wc.DownloadFileCompleted += wc_DownloadProgressCompleted;
+                            wc.DownloadFileCompleted += wc_DownloadFileCompleted;
 
                             //On telecharge puis enregistre le fichier dans notre dossier temporaire
                             wc.DownloadFileAsync(new Uri(ConfigurationManager.AppSettings["AdresseLauncher"] + fichier.fichier), filePath);
